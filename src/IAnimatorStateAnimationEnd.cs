@@ -1,0 +1,7 @@
+/// <summary>
+/// Receives the name of the behaviour whose state animation has ended.
+/// </summary>
+public interface IAnimatorStateAnimationEnd
+{
+    void OnStateAnimationEnd(string BehaviorName);
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Receives the name of the behaviour whose animator state was exited.
+/// </summary>
+public interface IAnimatorStateExit
+{
+    void OnStateExit(string BehaviorName);
+}

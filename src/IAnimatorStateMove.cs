@@ -1,0 +1,7 @@
+/// <summary>
+/// Receives the behaviour name when the state reports root motion.
+/// </summary>
+public interface IAnimatorStateMove
+{
+    void OnStateMove(string BehaviorName);
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Implementers parse the CSV content passed in as one string.
+/// </summary>
+public interface ICSVReader
+{
+    void ParseCSV(string data);
+}
