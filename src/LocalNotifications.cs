@@ -47,6 +47,7 @@ public class LocalNotifications : GenericSingleton<LocalNotifications>
     private void Awake()
     {
         DontDestroyOnLoad(gameObject);
+        Init(NumberOfCharacters, NumberOfChapter, NumberOfNotificationPerChapter, NumberOfNoficationOnEndings, testMode);
     }
 
     public void Init(int nCharacters, int nChapters, int nNotifyPerChapter, int nNotifyOnEndings, bool quickTestMode)

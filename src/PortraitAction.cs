@@ -8,5 +8,6 @@ public enum PortraitAction
     FadeOut,
     Move,
     Shake,
-    Jump
+    Jump,
+    Appear
 }

@@ -60,6 +60,14 @@ public class PortraitControllerCollection : MonoBehaviour {
         // The list is sized from PortraitPrefabs.Length. AddPortraitOnDemand fills each slot at
         // the prefab's PortraitIndex.
         spawnedPortraits = myUtilities.RepeatedDefault<PortraitController>(PortraitPrefabs.Length);
+        if (poseDropdown)
+        {
+            poseDropdown.onValueChanged.AddListener(changePoseDropdown);
+        }
+        if (moveDropdown)
+        {
+            moveDropdown.onValueChanged.AddListener(changeAppearPosition);
+        }
     }
 
     #region Coroutine - Function

@@ -67,7 +67,7 @@ public class PortraitLayerController : MonoBehaviour {
     private IEnumerator Appear(PortraitCommand command) {
         if (command.Action == PortraitAction.Appear || command.Action == PortraitAction.FadeIn) {
             // A missing target position defaults to Center.
-            PortraitPosition to = command.To == PortraitPosition.None ? PortraitPosition.Center : command.To;
+            PortraitPosition to = command.To == PortraitPosition.Unknown ? PortraitPosition.Center : command.To;
 
             Portrait portrait = new Portrait {
                 Name = command.Name,
@@ -84,8 +84,8 @@ public class PortraitLayerController : MonoBehaviour {
             }
         } else {
             if (command.Action == PortraitAction.Move) {
-                PortraitPosition from = command.From == PortraitPosition.None ? PortraitPosition.Center : command.From;
-                PortraitPosition to = command.To == PortraitPosition.None ? PortraitPosition.Center : command.To;
+                PortraitPosition from = command.From == PortraitPosition.Unknown ? PortraitPosition.Center : command.From;
+                PortraitPosition to = command.To == PortraitPosition.Unknown ? PortraitPosition.Center : command.To;
 
                 Portrait portrait = new Portrait {
                     Name = command.Name,
@@ -113,7 +113,7 @@ public class PortraitLayerController : MonoBehaviour {
             yield return StartCoroutine(FadeOut(portrait, command.Fast));
         } else {
             if (command.Action == PortraitAction.Move) {
-                PortraitPosition to = command.To == PortraitPosition.None ? PortraitPosition.Center : command.To;
+                PortraitPosition to = command.To == PortraitPosition.Unknown ? PortraitPosition.Center : command.To;
                 yield return StartCoroutine(Move(portrait, to, command.Fast));
             }
         }
@@ -147,7 +147,7 @@ public class PortraitLayerController : MonoBehaviour {
             yield return StartCoroutine(Jump(portrait, command.Fast));
         } else {
             if (command.Action == PortraitAction.Move) {
-                PortraitPosition to = command.To == PortraitPosition.None ? PortraitPosition.Center : command.To;
+                PortraitPosition to = command.To == PortraitPosition.Unknown ? PortraitPosition.Center : command.To;
                 yield return StartCoroutine(Move(portrait, to, command.Fast));
             } else {
                 if (command.Action == PortraitAction.Shake) {

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class UserVariable
+{
+    public string Name;
+    public string Value;
+}
