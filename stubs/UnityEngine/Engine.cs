@@ -108,6 +108,7 @@ namespace UnityEngine
             Time.time = 0;
             Time.frameCount = 0;
             AndroidInAppPurchaseManager.Reset();
+            IOSInAppPurchaseManager.Instance.Products.Clear();
             AndroidNotificationManager.Instance.CancelAllLocalNotifications();
         }
 
