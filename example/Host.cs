@@ -295,6 +295,10 @@ public static class Host
         var words = line.Split(' ');
         string rest = string.Join(" ", words.Skip(1));
         string output = string.Empty;
+        if ((words[0] == "toggle" || words[0] == "select" || words[0] == "menu") && (words.Length < 3 || Find<Component>(words[0] == "toggle" ? string.Join(" ", words.Skip(1).Take(words.Length - 2)) : words[1]) == null))
+        {
+            return "no active object for: " + line + "\n";
+        }
         try
         {
             switch (words[0])

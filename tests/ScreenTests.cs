@@ -32,11 +32,14 @@ public class TitleAndChooserTests : GameTest
 
         Run("scene TitleScene");
         Find<ContinueController>("ContinueController").SaveContinueGame("Felix", "Main", "2");
-        Restart("TitleScene");
+        Host.Start("TitleScene");
         Run("click Continue");
         Assert.Equal("TitleScene", Scene);
         Assert.Equal("Felix,Main,2", Data.TempData.Key);
         Assert.Contains(Log, x => x.Contains("'ChapterScene' couldn't be loaded"));
+        Find<ContinueController>("ContinueController").ClearContinueGame();
+        Host.Start("TitleScene");
+        Assert.Null(Data.SaveData.ContinueGame);
 
         Find<ContinueController>("ContinueController").SaveContinueGame(string.Empty, "Prologue", string.Empty);
         Data.GetChapterSaveData(string.Empty, "Prologue", string.Empty).Played = true;
@@ -201,6 +204,10 @@ public class ChapterEndTests : GameTest
         Assert.True(end.ContinueButton.interactable);
         Assert.Equal(string.Empty, end.DialogText.text);
 
+        var background = end.BackgroundController;
+        background.StartCoroutine(background.SetBackground(null));
+        Assert.Null(background.Image.sprite);
+
         Run("focus off");
         Assert.Equal(9 * 2, AndroidNotificationManager.Instance.Scheduled.Count);
         Run("click ContinueButton");
@@ -216,6 +223,38 @@ public class ChapterEndTests : GameTest
         Assert.False(Find<Toggle>("To Be Continued").isOn);
         Assert.False(Active("FirstTimeCGUnlockedPanel"));
         Assert.Equal("Bad Ending", Find<AudioSource>("SoundEffect").clip.name);
+    }
+
+    [Theory]
+    [InlineData("en")]
+    [InlineData("zh-cn")]
+    public void ShippedScripts_PreviewWithTheNameReplaced_AndEndWithoutErrors(string language)
+    {
+        var picks = new[] { new[] { string.Empty, "Prologue", string.Empty }, new[] { "Felix", "Main", "1" }, new[] { "Felix", "Main", "2" } };
+        Host.Start("TitleScene");
+        Data.SaveData.Language = language;
+        Data.SetUserVariable("Name", "Mia");
+        Run("scene ChooseStoryChapterScene");
+        var chooser = Find<ChooseStoryChapterController>("ChooseStoryChapterController");
+        foreach (var pick in picks)
+        {
+            (chooser.Character, chooser.StoryLine, chooser.Chapter) = (pick[0], pick[1], pick[2]);
+            chooser.ShowPreview();
+            Engine.RunUntilIdle();
+            Assert.Contains("【Mia】", chooser.PreviewText.text);
+            Assert.DoesNotContain("Alice", chooser.PreviewText.text);
+            Assert.DoesNotContain("爱丽丝", chooser.PreviewText.text);
+            chooser.ClosePreview();
+        }
+        foreach (var pick in picks)
+        {
+            Data.TempData = new ChapterSaveData { Character = pick[0], StoryLine = pick[1], Chapter = pick[2] };
+            Run("scene ChapterEndScene");
+            var end = Find<ChapterEndController>("ChapterEndController");
+            Assert.Equal(string.Empty, end.DialogText.text);
+            Assert.NotNull(Find<Image>("Background").sprite);
+            Assert.True(Find<Toggle>(end.ContentText).isOn);
+        }
     }
 
     [Fact]

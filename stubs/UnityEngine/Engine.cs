@@ -112,7 +112,7 @@ namespace UnityEngine
             AndroidNotificationManager.Instance.CancelAllLocalNotifications();
         }
 
-        public static bool IsIdle
+        static bool IsIdle
         {
             get
             {
@@ -421,10 +421,6 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone
-        {
-            get { return true; }
-        }
     }
 
     public sealed class ResourceRequest : AsyncOperation
