@@ -161,7 +161,7 @@ public class LocalNotifications : GenericSingleton<LocalNotifications>
             if(ChapterID == "8b" && isPlayed)
             {
                 isEnding = false;
-                portraitMultiplier = myUtilities.LimitToRange(GetPortraitIndex(PortraitName) + 1, 1, NumberOfCharacters);
+                portraitMultiplier = myUtilities.LimitToRange(GetPortraitIndex(PortraitName) + 1, 1, NumberOfCharacters) * 10000;
                 chapterMultiplier = 100;
                 offset = 1;
             }

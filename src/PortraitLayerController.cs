@@ -34,9 +34,6 @@ public class PortraitLayerController : MonoBehaviour {
                 yield return StartCoroutine(Disappear(portrait, command));
             } else {
                 yield return StartCoroutine(Do(portrait, command));
-                if (command.Speak) {
-                    yield return StartCoroutine(Speak(portrait));
-                }
             }
         }
 

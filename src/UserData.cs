@@ -188,11 +188,11 @@ public class UserData : MonoBehaviour
 		UpdateChapterProgress(TempData);
 	}
 	/// <summary>
-	/// Reloads from disk first, so unsaved in-memory changes are replaced by the stored state
-	/// before the language is written.
+	/// Reloads from disk first when a save exists, so unsaved in-memory changes are replaced by the
+	/// stored state before the language is written.
 	/// </summary>
 	public void changeLanguage(string Language){
-		SaveData = LoadData();
+		SaveData = LoadData() ?? SaveData;
 		SaveData.Language = Language;
 		Save();
 	}

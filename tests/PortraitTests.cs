@@ -34,6 +34,9 @@ public class PortraitTests : GameTest
         Do(layer, "Felix Jump Speak");
         Assert.False(felix.isSpeaking);
         Assert.True(Time.time - before >= 1f);
+        before = Time.time;
+        Do(layer, "Felix Speak");
+        Assert.InRange(Time.time - before, 1f, 1.5f);
         Assert.Equal(-3, felix.transform.position.x, 3);
         Assert.Equal(0, felix.transform.position.y, 3);
 

@@ -292,6 +292,13 @@ public class NotificationTests : GameTest
         Assert.Equal(Enumerable.Range(1, 18), scheduled.Select(x => x.Id));
         Run("focus on");
         Assert.Empty(scheduled);
+
+        Data.GetOrCreateChapterSaveData("Felix", "Main", "8b").Played = true;
+        Data.SetContinueGame("Felix,Main,8b");
+        GenericSingleton<LocalNotifications>.Instance.RefreshNotificationList(Data.SaveData.ContinueGame);
+        Run("focus off");
+        Assert.Equal(3 * 6, scheduled.Count);
+        Assert.All(scheduled, x => Assert.StartsWith("Phil ", x.Message));
     }
 
     [Fact]

@@ -38,6 +38,10 @@ public class UserDataTests : GameTest
         Assert.All(new[] { "Felix", "Phil", "Ethan", "Adrian" }, c => Assert.True(Data.GetChapterSaveData(c, "Main", "1").Purchased));
         Assert.True(Data.GetChapterSaveData("ignored", "Prologue", "ignored").Unlocked);
         Assert.False(File.Exists(SaveFile));
+        Data.changeLanguage("en");
+        Assert.Equal("en", Data.LoadData().Language);
+        Run("click Start");
+        Assert.Equal("ChooseStoryChapterScene", Scene);
 
         Data.SetUserVariable("Name", "Mia");
         Data.StoreItem("com.md.love.loving.main.felix.all");
