@@ -133,7 +133,9 @@ public class DialogParser : LineParser {
             textBetweenMarkUp = match.Groups["Comment"].Value;
             RemoveParsed(match);
 
-            ParseComment();
+            if (OutputPart == CurrentPart) {
+                ParseComment();
+            }
         }
 
         // Part markers are handled before the OutputPart filter, so their commands are emitted
@@ -625,9 +627,10 @@ public class DialogParser : LineParser {
         PortraitCommand command = (PortraitCommand)portraitActionParser.ParseLine(action)[0];
 
         string name = command.Name;
-        // Whole word match, so a name that merely contains the player name is not treated as the
+        // Whole name match, so a name that merely contains the player name is not treated as the
         // player.
-        bool isPlayer = playerNameRegex.IsMatch(name);
+        Match playerMatch = playerNameRegex.Match(name);
+        bool isPlayer = playerMatch.Success && playerMatch.Length == name.Length;
         command.IsPlayer = isPlayer;
 
         return command;

@@ -124,7 +124,7 @@ public class LensController : MonoBehaviour {
             }
 
             // Zeroing alpha here makes the fade-in in SetLens start from transparent.
-            LensCanvasGroup = GetComponent<CanvasGroup>();
+            LensCanvasGroup = Parent ? Parent.GetComponent<CanvasGroup>() : GetComponent<CanvasGroup>();
             LensCanvasGroup.alpha = 0;
             lens.SetActive(true);
         }

@@ -43,7 +43,7 @@ public class Moods : MonoBehaviour
 	/// </summary>
 	public void SetActiveMood(int moodIndex, bool bState = true)
 	{
-		if(moodIndex > AvailableMoods.Length)
+		if(moodIndex < 0 || moodIndex >= AvailableMoods.Length)
 		{
 			return;
 		}

@@ -205,9 +205,9 @@ public class PortraitControllerCollection : MonoBehaviour {
     // Use by Add Portrait on demand for .speak from a msg.box, when the starting message speaks
     IEnumerator AddPortraitOnDemand(string portraitName)
     {
-        // Instances are found by name, which contains the prefab name plus "-OnDemand". A found
+        // Instances are found by name, which is the prefab name plus "-OnDemand". A found
         // instance is reactivated instead of loaded again.
-        int check = spawnedPortraits.FindIndex(x => x != null && x.name.Contains(portraitName));
+        int check = spawnedPortraits.FindIndex(x => x != null && x.name == portraitName + "-OnDemand");
         if (check < 0)
         {	
 			ResourceRequest request = Resources.LoadAsync<GameObject>("Portrait/Prefabs/_portrait/" + portraitName);
@@ -328,9 +328,10 @@ public class PortraitControllerCollection : MonoBehaviour {
             currentPosition = to;
 
             Sequence sequence = DOTween.Sequence();
-            // Scale goes to the Dummy's parent and position to the portrait root, so Dummy must be
-            // assigned here.
-            sequence.Join(currentPortrait.Dummy.transform.parent.DOScale(scale, duration));
+            // Scale goes to the Dummy's parent, or to the portrait root when there is no Dummy, and
+            // position to the portrait root.
+            Transform scaled = currentPortrait.Dummy ? currentPortrait.Dummy.transform.parent : currentPortrait.transform;
+            sequence.Join(scaled.DOScale(scale, duration));
             sequence.Join(currentPortrait.transform.DOMove(newPosition, duration));
             yield return sequence.Play().WaitForCompletion();
 		}

@@ -70,7 +70,8 @@ public class PortraitLayerController : MonoBehaviour {
                 Name = command.Name,
                 Pose = command.Pose,
                 Mood = command.Mood,
-                Equipped = new List<string>(command.EquipList)
+                Equipped = new List<string>(command.EquipList),
+                Position = to
             };
             Portraits.Add(portrait);
             // Added at alpha 0 so that FadeIn can bring it into view.

@@ -54,6 +54,8 @@ public class DialogTests
         Assert.True(((PortraitCommand)player[0]).IsPlayer);
         Assert.Equal(PortraitAction.Appear, ((PortraitCommand)player[0]).Action);
         Assert.True(((NameTagTextCommand)player[1]).IsPlayer);
+        Assert.False(((NameTagTextCommand)parser.ParseLine("【爱丽丝妈妈】你好。")[1]).IsPlayer);
+        Assert.False(((PortraitCommand)parser.ParseLine("[[Alice's]] Hi")[0]).IsPlayer);
 
         var silent = parser.ParseLine("[[*Bob*]] Hello");
         Assert.Equal(new[] { typeof(NameTagTextCommand), typeof(ContentTextCommand) }, silent.Select(x => x.GetType()));

@@ -19,6 +19,7 @@ public class PortraitTests : GameTest
         var felix = Find<PortraitController>("Felix-OnDemand");
         Assert.Equal(4, felix.transform.position.x, 3);
         Assert.True(Active("Mood_Happy"));
+        Assert.Equal(PortraitPosition.Right, layer.Portraits[0].Position);
 
         Do(layer, "Felix Pose02 Sad +Glasses");
         Assert.True(felix.characterPoses[1].characterPose.activeSelf && !felix.characterPoses[0].characterPose.activeSelf);
@@ -51,8 +52,17 @@ public class PortraitTests : GameTest
         Assert.Equal(0, Find<PortraitController>("Phil-OnDemand").transform.position.x, 3);
         Assert.Equal(PortraitPosition.Center, layer.Portraits.Single().Position);
 
+        felix.Dummy = null;
+        Do(layer, "Felix Enter Move OutOfLeft Right");
+        Assert.Equal((4f, 1.3f), (felix.transform.position.x, felix.transform.localScale.x));
+
         Do(layer, "Ethan Jump");
         Assert.Contains(Log, x => x == "InvalidOperationException: Jump error: Portrait Ethan not entered yet");
+
+        Resources.Register("Portrait/Prefabs/_portrait/Fel", () => Object.Instantiate(Resources.Load<GameObject>("Portrait/Prefabs/_portrait/Ethan")));
+        layer.PortraitControllerCollection.PortraitPrefabs[2] = "Fel";
+        Do(layer, "Ethan Left");
+        Assert.Equal(-4, Find<PortraitController>("Fel-OnDemand").transform.position.x, 3);
     }
 
     [Fact]
@@ -134,5 +144,12 @@ public class PortraitTests : GameTest
         Assert.NotEqual(start.y, lens.Parent.transform.localPosition.y);
         Engine.RunUntilIdle();
         Assert.Equal(start.y, lens.Parent.transform.localPosition.y, 3);
+
+        var other = new GameObject("Other").AddComponent<LensController>();
+        other.Parent = new GameObject("Overlay", typeof(CanvasGroup));
+        Engine.RunFrame();
+        other.PlayLensShorthanded("Rain");
+        Engine.RunUntilIdle();
+        Assert.Same(other.Parent.transform, Find<Transform>("Cool Graphics").parent);
     }
 }
