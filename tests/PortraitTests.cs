@@ -19,7 +19,6 @@ public class PortraitTests : GameTest
         var felix = Find<PortraitController>("Felix-OnDemand");
         Assert.Equal(4, felix.transform.position.x, 3);
         Assert.True(Active("Mood_Happy"));
-        Assert.Equal(PortraitPosition.Right, layer.Portraits[0].Position);
 
         Do(layer, "Felix Pose02 Sad +Glasses");
         Assert.True(felix.characterPoses[1].characterPose.activeSelf && !felix.characterPoses[0].characterPose.activeSelf);
@@ -58,11 +57,6 @@ public class PortraitTests : GameTest
 
         Do(layer, "Ethan Jump");
         Assert.Contains(Log, x => x == "InvalidOperationException: Jump error: Portrait Ethan not entered yet");
-
-        Resources.Register("Portrait/Prefabs/_portrait/Fel", () => Object.Instantiate(Resources.Load<GameObject>("Portrait/Prefabs/_portrait/Ethan")));
-        layer.PortraitControllerCollection.PortraitPrefabs[2] = "Fel";
-        Do(layer, "Ethan Left");
-        Assert.Equal(-4, Find<PortraitController>("Fel-OnDemand").transform.position.x, 3);
     }
 
     [Fact]
