@@ -380,11 +380,11 @@ public class DialogParser : LineParser {
 
             // A "*" just inside the brackets, as in "[[*Bob*]]", adds only the name tag. A plain
             // "[[Bob]]" also issues a portrait command.
-            bool silence = !match.Groups["Silence"].Success;
+            bool withPortraitCommand = !match.Groups["Silence"].Success;
 
             withNameTag = true;
 
-            ParseNameTag(silence);
+            ParseNameTag(withPortraitCommand);
         }
 
         while (Match(imageRegex, out match)) {
@@ -649,12 +649,12 @@ public class DialogParser : LineParser {
             Text = portraitCommand.Name,
         };
 
-        NameTagTextCommand namtTagTextCommand = new NameTagTextCommand {
+        NameTagTextCommand nameTagTextCommand = new NameTagTextCommand {
             NameTagText = nameTagText,
             IsPlayer = portraitCommand.IsPlayer
         };
 
-        AddCommand(namtTagTextCommand);
+        AddCommand(nameTagTextCommand);
     }
 
     private void ParseContentText() {

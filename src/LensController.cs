@@ -15,7 +15,7 @@ public class LensController : MonoBehaviour {
     public bool IsLoaded = false;
     private CanvasGroup LensCanvasGroup;
     private List<GameObject> Lenses;
-    private List<LensHelper> LH;
+    private List<LensHelper> LensHelpers;
 
     private void Start()
     {
@@ -24,7 +24,7 @@ public class LensController : MonoBehaviour {
             LensCanvasGroup = Parent.GetComponent<CanvasGroup>();
         }
         Lenses = new List<GameObject>();
-        LH = new List<LensHelper>();
+        LensHelpers = new List<LensHelper>();
     }
 
     public void PlayLensShorthanded(string path)
@@ -45,14 +45,14 @@ public class LensController : MonoBehaviour {
         // instances are destroyed.
         if (!myUtilities.checkforValid(path, Lens.MappedNames) && LensCanvasGroup)
         {
-            if(LH.Count > 0)
+            if(LensHelpers.Count > 0)
             {
-                foreach (LensHelper helper in LH)
+                foreach (LensHelper helper in LensHelpers)
                 {
                     // Each helper finishes deactivating before the next one starts.
                     yield return StartCoroutine(helper.DeactivateEffect());
                 }
-                LH.Clear();
+                LensHelpers.Clear();
             }
                      
             yield return LensCanvasGroup.DOFade(0, 0.8f).WaitForCompletion();
@@ -98,12 +98,12 @@ public class LensController : MonoBehaviour {
         {
             lens = Instantiate(latestLoadedLens);
             Lenses.Add(lens);
-            var helper = myUtilities.getComponentsInChilds<LensHelper>(lens, true);
-            foreach (var item in helper)
+            var helpers = myUtilities.getComponentsInChilds<LensHelper>(lens, true);
+            foreach (var item in helpers)
             {
                 if(item)
                 {
-                    LH.Add(item);
+                    LensHelpers.Add(item);
                 }
                 yield return true;
             }
