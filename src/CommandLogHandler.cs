@@ -41,9 +41,8 @@ public class CommandLogHandler : DefaultDialogCommandHandler {
 	/// branches.
 	/// </summary>
 	bool IsMatchBranch() {
-		var result = (!IsBranching || Branch == ChosenBranch)
+		return (!IsBranching || Branch == ChosenBranch)
 			&& (!IsBranchingForScore || BranchForScore == ChosenBranchForScore);
-		return result;
 	}
 	
 	public void ChooseAnswer(int choice, int currentScore) {

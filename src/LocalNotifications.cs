@@ -309,8 +309,7 @@ public class LocalNotifications : GenericSingleton<LocalNotifications>
         if (inDateTime.CompareTo(clearZoneStartTime) > 0 && inDateTime.CompareTo(clearZoneEndTime) < 0)
         {
             System.TimeSpan extraTimeToAdd = inDateTime.Subtract(clearZoneStartTime);
-            DateTime newDateTime = clearZoneEndTime.Add(extraTimeToAdd);
-            validTime = newDateTime;
+            validTime = clearZoneEndTime.Add(extraTimeToAdd);
         }
         else
         {

@@ -213,7 +213,7 @@ public class PortraitControllerCollection : MonoBehaviour {
 			ResourceRequest request = Resources.LoadAsync<GameObject>("Portrait/Prefabs/_portrait/" + portraitName);
 			yield return request;
 			GameObject loadedPortrait = request.asset as GameObject;
-	        GameObject portrait = Instantiate(loadedPortrait) as GameObject;
+	        GameObject portrait = Instantiate(loadedPortrait);
             // Spawned inactive. Add activates it only after it has been positioned and styled.
             portrait.SetActive(false);
             PortraitController PC = portrait.GetComponent<PortraitController>();
@@ -496,9 +496,8 @@ public class PortraitControllerCollection : MonoBehaviour {
     {
         if (activePortrait != null && activePortrait.isActiveAndEnabled)
         {
-            float value = endValue;
             // Scales the portrait root over 0.1 s, whereas Move scales the Dummy's parent.
-            activePortrait.transform.DOScale(value, 0.1f);
+            activePortrait.transform.DOScale(endValue, 0.1f);
         }
     }
 
